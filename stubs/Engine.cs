@@ -103,7 +103,8 @@ namespace UnityEngine
             return lOComponent;
         }
 
-        public T GetComponent<T>() where T : Component => Component.All.OfType<T>().FirstOrDefault(lO => lO.gameObject == this);
+        public T GetComponent<T>() where T : Component => GetComponents<T>().FirstOrDefault();
+        public T[] GetComponents<T>() where T : Component => Component.All.OfType<T>().Where(lO => lO.gameObject == this).ToArray();
     }
 
     public class Component : Object
