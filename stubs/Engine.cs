@@ -130,9 +130,9 @@ namespace UnityEngine
         public static Camera main => All.OfType<Camera>().LastOrDefault(lO => lO.gameObject.tag == "MainCamera");
     }
 
-    public enum FilterMode { Point, Bilinear }
+    public enum FilterMode { Point }
 
-    public enum TextureWrapMode { Repeat, Clamp }
+    public enum TextureWrapMode { Clamp }
 
     public enum TextureFormat { RGBA32 }
 

@@ -18,7 +18,6 @@ namespace UnityEngine.InputSystem
         public readonly ButtonControl escapeKey = new ButtonControl { name = "escape" };
         public readonly ButtonControl backspaceKey = new ButtonControl { name = "backspace" };
         public readonly ButtonControl enterKey = new ButtonControl { name = "enter" };
-        public override IReadOnlyList<InputControl> allControls => new InputControl[] { escapeKey, backspaceKey, enterKey };
     }
 
     public class Gamepad : InputControl
@@ -26,8 +25,7 @@ namespace UnityEngine.InputSystem
         public static Gamepad current { get; set; } = new Gamepad();
         public static IReadOnlyList<Gamepad> all => current == null ? new Gamepad[0] : new[] { current };
         public readonly ButtonControl buttonEast = new ButtonControl { name = "buttonEast" };
-        public readonly ButtonControl buttonSouth = new ButtonControl { name = "buttonSouth" };
-        public override IReadOnlyList<InputControl> allControls => new InputControl[] { buttonEast, buttonSouth };
+        public override IReadOnlyList<InputControl> allControls => new InputControl[] { buttonEast };
     }
 }
 
