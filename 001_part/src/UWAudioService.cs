@@ -171,6 +171,8 @@ public static class UWAudioService
     /// <param name="pOFollow">A transform whose position the sound follows, or null.</param>
     public static void PlayEffectAt(int piEffect, Vector3 pOWorldPosition, int piVolumeDelta = 0, Transform pOFollow = null)
     {
+        // PlayEffect remaps on its own, so it is handed the index as requested.
+        int liRequested = piEffect;
         piEffect = fRemapUw2(piEffect);
 
         if (mOData == null || UWSoundFolders.Of(mOData) == null || piEffect < 0 || piEffect >= UWSoundFolders.Of(mOData).Effects.Count)
@@ -182,7 +184,7 @@ public static class UWAudioService
         // offset.
         if (!fListenerPosition(out Vector3 lOListener))
         {
-            PlayEffect(piEffect, piVolumeDelta);
+            PlayEffect(liRequested, piVolumeDelta);
 
             return;
         }
@@ -208,7 +210,7 @@ public static class UWAudioService
 
         // This passes the attenuation as an offset from the base velocity. For example, velocity
         // 100 attenuated to 70 gives -30, which fPlayDigital adds to the SOUNDS.DAT volume.
-        PlayEffect(piEffect, liVolume - liVelocity);
+        PlayEffect(liRequested, liVolume - liVelocity);
 
         //- UW2 plays digital samples, so the placed sound is remembered and its
         //- attenuation settled again as the listener moves.
