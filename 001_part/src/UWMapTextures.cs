@@ -80,10 +80,12 @@ public static class UWTextTextures
 
             foreach (char lcChar in psLines[liLine])
             {
-                for (int liPixel = 0; liPixel < pOFont.Height * pOFont.Width(lcChar); liPixel++)
+                int liGlyphWidth = pOFont.Width(lcChar);
+
+                for (int liPixel = 0; liPixel < pOFont.Height * liGlyphWidth; liPixel++)
                 {
-                    int liGlyphX = liPixel % pOFont.Width(lcChar);
-                    int liGlyphY = liPixel / pOFont.Width(lcChar);
+                    int liGlyphX = liPixel % liGlyphWidth;
+                    int liGlyphY = liPixel / liGlyphWidth;
 
                     if (liX + liGlyphX < piWidth && pOFont.IsSet(lcChar, liGlyphX, liGlyphY))
                     {
@@ -96,7 +98,7 @@ public static class UWTextTextures
                     }
                 }
 
-                liX += pOFont.Width(lcChar);
+                liX += liGlyphWidth;
             }
         }
 
