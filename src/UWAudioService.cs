@@ -64,7 +64,7 @@ public static class UWAudioService
     {
         // The remap comes before every range check, so the checks apply to the index that actually
         // plays.
-        piEffect = fRemapUw2(piEffect);
+        piEffect = fRemapEffect(piEffect);
 
         UWAudioMixer lOMixer = UWAudioMixer.Instance;
 
@@ -98,7 +98,7 @@ public static class UWAudioService
     /// </summary>
     /// <param name="piEffect">The pre remap effect index.</param>
     /// <returns>The played effect index.</returns>
-    private static int fRemapUw2(int piEffect)
+    private static int fRemapEffect(int piEffect)
     {
         if (mOData == null || mOData.GameData == null)
         {
@@ -173,7 +173,7 @@ public static class UWAudioService
     {
         // PlayEffect remaps on its own, so it is handed the index as requested.
         int liRequested = piEffect;
-        piEffect = fRemapUw2(piEffect);
+        piEffect = fRemapEffect(piEffect);
 
         if (mOData == null || UWSoundFolders.Of(mOData) == null || piEffect < 0 || piEffect >= UWSoundFolders.Of(mOData).Effects.Count)
         {

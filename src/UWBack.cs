@@ -64,36 +64,36 @@ public static class UWBack
     private static UWBackKey fKeys()
     {
         // Several keys can be set in one frame. The flags combine.
-        UWBackKey lOUp = UWBackKey.None;
+        UWBackKey lePressed = UWBackKey.None;
         Keyboard lOKeyboard = Keyboard.current;
         Gamepad lOGamepad = Gamepad.current;
 
         if (lOKeyboard != null && lOKeyboard.escapeKey.wasPressedThisFrame)
         {
-            lOUp |= UWBackKey.Escape;
+            lePressed |= UWBackKey.Escape;
         }
 
         if (UWInput.Performed(UWAct.Back))
         {
-            lOUp |= UWBackKey.Back;
+            lePressed |= UWBackKey.Back;
         }
 
         if (UWInput.Pressed(UWAct.Confirm))
         {
-            lOUp |= UWBackKey.Confirm;
+            lePressed |= UWBackKey.Confirm;
         }
 
         if (lOGamepad != null && lOGamepad.buttonEast.wasPressedThisFrame)
         {
-            lOUp |= UWBackKey.GamepadEast;
+            lePressed |= UWBackKey.GamepadEast;
         }
 
         if (lOGamepad != null && UWGamepad.AnyPressed() && UWInput.PadPressed(UWAct.Confirm, 0, "<Gamepad>/buttonEast"))
         {
-            lOUp |= UWBackKey.Controller;
+            lePressed |= UWBackKey.Controller;
         }
 
-        return lOUp;
+        return lePressed;
     }
 
     /// <summary>

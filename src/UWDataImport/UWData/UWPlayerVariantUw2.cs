@@ -136,9 +136,9 @@ namespace UWDataImport.UWData
       // Level 41 is world 5 level 1, allowed; level 48 is allowed only from tile x 25; levels 42
       // to 47 are refused.
       int liWorld = (piDungeonLevel - 1) / LevelsPerWorld;
-      int liW = ((piDungeonLevel - 1) % LevelsPerWorld) + 1;
+      int liLevelInWorld = ((piDungeonLevel - 1) % LevelsPerWorld) + 1;
       return liWorld != AcademyWorld ||
-        liW <= 1 || (liW >= LevelsPerWorld && piTileX >= AcademyManaColumn);
+        liLevelInWorld <= 1 || (liLevelInWorld >= LevelsPerWorld && piTileX >= AcademyManaColumn);
     }
   }
 }
