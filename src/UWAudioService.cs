@@ -15,7 +15,7 @@ public static class UWAudioService
     /// Null until Init runs. Every public path checks it first, so calls made before Init do
     /// nothing.
     /// </summary>
-    private static UWDataImport.DataImport mOData;
+    private static DataImport mOData;
     private static bool msbCombatMode;
     private const float UnitsPerTile = 8f;
     private const int UwVocPriority = 32000;
@@ -44,7 +44,7 @@ public static class UWAudioService
     /// Binds the loaded game data to the mixer, the music output and the director, and resets the music.
     /// </summary>
     /// <param name="pOData">The loaded game data.</param>
-    public static void Init(UWDataImport.DataImport pOData)
+    public static void Init(DataImport pOData)
     {
         UWAudioMixer.Ensure(pOData);
         msOOutput.Data = pOData;
@@ -158,7 +158,7 @@ public static class UWAudioService
         // gain 1.0 and priority base + 127. A louder play ranks higher by the same amount.
         int liVelocity = Mathf.Clamp(lOSoundsDat.Effects[piEffect].Volume + piVelocityOffset, 0, FullVolume);
 
-        return pOMixer.PlayDigitalEffect(lOVoc.Samples, lOVoc.SampleRate, liVelocity / 127f, lOSoundsDat.Effects[piEffect].Priority + liVelocity);
+        return pOMixer.PlayDigitalEffect(lOVoc.Samples, lOVoc.SampleRate, liVelocity / (float)FullVolume, lOSoundsDat.Effects[piEffect].Priority + liVelocity);
     }
 
     /// <summary>
@@ -488,7 +488,7 @@ public static class UWAudioService
     /// </summary>
     private sealed class UWMusicOutput : IUWMusicOutput
     {
-        public UWDataImport.DataImport Data;
+        public DataImport Data;
 
         /// <summary>
         /// True once the runtime is up and music data is bound — what the policy checks so a

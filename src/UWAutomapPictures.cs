@@ -10,8 +10,6 @@ using UWDataImport.UWData;
 /// </summary>
 public sealed class UWAutomapPictures : IUWMinimapPictures
 {
-    // == FIXED PIXELS ==
-
     // The colour player notes are drawn in, from the classic layout.
     internal static readonly Color32 NoteColour = new Color32(
         UWClassicLayout.Map.NoteColour.R,
@@ -67,7 +65,7 @@ public sealed class UWAutomapPictures : IUWMinimapPictures
     private string msNotesKey;
     private readonly List<Note> mONotes = new List<Note>();
     private readonly List<UWTextTextures.Handle> mONoteTexts = new List<UWTextTextures.Handle>();
-    private readonly List<UWDataImport.UWData.UWMapNotesModel.ShownNote> mOLayout = new List<UWDataImport.UWData.UWMapNotesModel.ShownNote>();
+    private readonly List<UWMapNotesModel.ShownNote> mOLayout = new List<UWMapNotesModel.ShownNote>();
 
     /// <summary>
     /// The loader is cached once found. While the scene has none, each call looks again.
@@ -184,7 +182,7 @@ public sealed class UWAutomapPictures : IUWMinimapPictures
 
         int liLevel = mOLevelLoader.CurrentLevelIndex;
         List<UWLevel.MapNote> lONotes = mOUi.mOUWData.GetMapNotes(liLevel);
-        string lsKey = UWDataImport.UWData.UWMapNotesModel.Key(liLevel, lONotes);
+        string lsKey = UWMapNotesModel.Key(liLevel, lONotes);
 
         // An unchanged key returns the same list instance. A rebuild clears and refills that same
         // list, so holders see the change.
@@ -216,7 +214,7 @@ public sealed class UWAutomapPictures : IUWMinimapPictures
 
         UWMapNotesModel.Layout(lONotes, lsText => MeasureNote(lOFont, lsText), mOLayout);
 
-        foreach (UWDataImport.UWData.UWMapNotesModel.ShownNote lONote in mOLayout)
+        foreach (UWMapNotesModel.ShownNote lONote in mOLayout)
         {
             UWTextTextures.Handle lOText = UWTextTextures.Acquire(lOFont, new string[] { lONote.Text }, lONote.Width, new Color32[] { NoteColour });
 
